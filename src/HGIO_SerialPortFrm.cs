@@ -48,6 +48,7 @@ namespace HGLibrary_IOLayer
         {
             InitializeComponent();
             this.ControlBox = false;
+            serialPort.DataReceived += new SerialDataReceivedEventHandler(serialPort_DataReceived);
         }
 
         private void SerialPortFrm_Load(object sender, EventArgs e)
@@ -176,9 +177,6 @@ namespace HGLibrary_IOLayer
                 serialPort.DataBits = 8;
                 serialPort.StopBits = StopBits.One;
                 if (!serialPort.IsOpen) serialPort.Open();
-                // The handler is added each time the port is opened, so repeated opens deliver
-                // every chunk more than once.
-                serialPort.DataReceived += new SerialDataReceivedEventHandler(serialPort_DataReceived);
                 string serialport_index = Combox_Port.SelectedItem.ToString();
                 serialport_index = Regex.Replace(serialport_index, "[^0-9]+", "").Trim();
 
@@ -209,8 +207,8 @@ namespace HGLibrary_IOLayer
         }
 
         /// <summary>
-        /// Runs on a SerialPort worker thread. serialRecbuf is shared with read_block without
-        /// locking.
+        /// Runs on a SerialPort worker thread. serialRecbuf is shared with read_block under its
+        /// lock.
         /// </summary>
         private void serialPort_DataReceived(object sender, SerialDataReceivedEventArgs e)
         {
@@ -220,7 +218,8 @@ namespace HGLibrary_IOLayer
                 // several events.
                 byte[] buf = new byte[serialPort.BytesToRead];
                 serialPort.Read(buf, 0, buf.Length);
-                serialRecbuf.AddRange(buf);
+                lock (serialRecbuf)
+                    serialRecbuf.AddRange(buf);
                 if (Data_Receviced_event != null)
                     Data_Receviced_event(buf);
             }
@@ -334,11 +333,14 @@ namespace HGLibrary_IOLayer
             byte[] buf = null;
             try
             {
-                int bytesToReadSize = 0;
-                bytesToReadSize = (serialRecbuf.Count >= MaxSize) ? MaxSize : serialRecbuf.Count;
-                
-                buf = serialRecbuf.GetRange(0, bytesToReadSize).ToArray();
-                serialRecbuf.RemoveRange(0, bytesToReadSize);
+                lock (serialRecbuf)
+                {
+                    int bytesToReadSize = 0;
+                    bytesToReadSize = (serialRecbuf.Count >= MaxSize) ? MaxSize : serialRecbuf.Count;
+
+                    buf = serialRecbuf.GetRange(0, bytesToReadSize).ToArray();
+                    serialRecbuf.RemoveRange(0, bytesToReadSize);
+                }
             }
             catch (System.Exception ex)
             {

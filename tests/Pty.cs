@@ -40,8 +40,13 @@ namespace HGLibrary_IOLayer.Tests
             WaitFor(() => port.BytesToRead == bytes);
             var args = typeof(SerialDataReceivedEventArgs).GetConstructor(BindingFlags.NonPublic | BindingFlags.Instance,
                 null, new[] { typeof(SerialData) }, null).Invoke(new object[] { SerialData.Chars });
-            typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance)
-                .Invoke(port, new[] { args });
+            var raise = typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance,
+                null, new[] { typeof(SerialDataReceivedEventArgs) }, null);
+            // On a worker thread, as the runtime raises it; handlers that never return fail the test.
+            var worker = new Thread(() => raise.Invoke(port, new[] { args })) { IsBackground = true };
+            worker.Start();
+            if (!worker.Join(5000))
+                throw new TimeoutException();
         }
 
         public static void WaitFor(Func<bool> done)

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Ports;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -91,6 +93,48 @@ namespace HGLibrary_IOLayer.Tests
                 Assert.False(io.open(new[] { "/dev/ttyUSB-missing", "115200" }));
                 Assert.True(io.close());
                 Assert.False(io.write_block(bytes));
+            }
+        }
+
+        [Fact]
+        public void PortOpenedThroughInterfaceReceivesIntoTheBuffer()
+        {
+            byte[] sent = { 0, 1, 2, 3, 4, 5, 6, 7, 8, 9 };
+            using (var pty = new Pty())
+            using (var frm = new HGIO_SerialPortFrm())
+            {
+                var events = new List<byte[]>();
+                frm.Data_Receviced_event += events.Add;
+                Assert.True(frm.open(new[] { Pty.Port, "115200" }));
+                pty.Peer.Write(sent, 0, sent.Length);
+                Pty.RaiseDataReceived(frm.serialPort, sent.Length);
+
+                Assert.Equal(new[] { sent }, events);
+                Assert.Equal(10, frm.SerialGetRecBufSize());
+                Assert.Equal(sent.Take(4), frm.read_block(4));
+                Assert.Equal(6, frm.SerialGetRecBufSize());
+                Assert.Equal(sent.Skip(4), frm.read_block(100));
+                Assert.Empty(frm.read_block(100));
+                Assert.Null(frm.read_block(-1));
+            }
+        }
+
+        [Fact]
+        public void PortOpenedTwiceThroughDialogReceivesOnce()
+        {
+            byte[] sent = { 0x31, 0x32, 0x33 };
+            using (var pty = new Pty())
+            using (var frm = new HGIO_SerialPortFrm())
+            {
+                OpenThroughDialog(frm);
+                OpenThroughDialog(frm);
+                var events = new List<byte[]>();
+                frm.Data_Receviced_event += events.Add;
+                pty.Peer.Write(sent, 0, sent.Length);
+                Pty.RaiseDataReceived(frm.serialPort, sent.Length);
+
+                Assert.Equal(new[] { sent }, events);
+                Assert.Equal(sent, frm.read_block(100));
             }
         }
     }
