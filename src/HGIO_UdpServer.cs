@@ -133,15 +133,15 @@ namespace HGLibrary_IOLayer
                     // throws, and the message is dropped and logged as a disconnect.
                     byte[] recv = new byte[1024];
                     int msgLength = udpServer.ReceiveFrom(recv, ref Remote);
-                    // A zero-length datagram ends the receive loop for good. The server then stops
-                    // receiving until it is recreated.
+                    sender = (IPEndPoint)Remote;
+                    // A zero-length datagram drops its sender from the client list; reception goes
+                    // on for the others.
                     if (msgLength == 0)
                     {
                         clientArray.Remove(sender);
                         Console.WriteLine("客户端:" + sender.Address.ToString() + " 断开连接");
-                        return;
+                        continue;
                     }
-                    sender = (IPEndPoint)Remote;
                     // Each sender IP and port pair is kept once, in order of first contact;
                     // broadcasts go to this list.
                     if (clientArray.Contains(sender) == false)

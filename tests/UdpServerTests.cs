@@ -56,6 +56,15 @@ namespace HGLibrary_IOLayer.Tests
         }
 
         [Fact]
+        public void EmptyDatagramDropsItsSenderAndReceptionGoesOn()
+        {
+            Send(a, "x");
+            a.Send(new byte[0], 0, "127.0.0.1", port);
+            Assert.Equal(Tuple.Create(EndPoint(b), "y"), Send(b, "y"));
+            Assert.Equal(new[] { EndPoint(b) }, server.getClientList());
+        }
+
+        [Fact]
         public void SendsReachPeersAndBadTargetsAreRefused()
         {
             Send(a, "a");
