@@ -101,16 +101,23 @@ namespace HGLibrary_IOLayer
             XmlTextReader reader =  new XmlTextReader(configPath);
             // Resolver is null, so no external entities or DTDs are fetched while parsing.
             reader.XmlResolver = null;
-            while (reader.Read()) 
+            try
             {
-                if (reader.NodeType == XmlNodeType.Element) 
+                while (reader.Read()) 
                 {
-                    if (reader.Name == "Bandrate")
-                        Combox_Bandrate.Text = reader.ReadInnerXml();
+                    if (reader.NodeType == XmlNodeType.Element) 
+                    {
+                        if (reader.Name == "Bandrate")
+                            Combox_Bandrate.Text = reader.ReadInnerXml();
+                    }
                 }
             }
-            if (reader != null)
-                reader.Close();
+            finally
+            {
+                // Closed even when a malformed file makes Read throw.
+                if (reader != null)
+                    reader.Close();
+            }
             return 0;
         }
 
@@ -223,8 +230,9 @@ namespace HGLibrary_IOLayer
                 if (Data_Receviced_event != null)
                     Data_Receviced_event(buf);
             }
-            catch
+            catch (System.Exception ex)
             {
+                Console.WriteLine(ex.Message);
             }
         }
 

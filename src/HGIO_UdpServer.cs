@@ -51,8 +51,16 @@ namespace HGLibrary_IOLayer
             serverEndPoint = new IPEndPoint(MyIP, port);   //IP address and port to bind to   
             udpServer = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             // Bind throws if the port is already in use, so the object is never built and no
-            // thread is started.
-            udpServer.Bind(serverEndPoint);
+            // thread is started; the socket is closed before the exception goes on.
+            try
+            {
+                udpServer.Bind(serverEndPoint);
+            }
+            catch
+            {
+                udpServer.Close();
+                throw;
+            }
             // The receive loop starts as soon as the socket is bound; there is no separate start
             // call.
             thread_udpRx = new Thread(new ThreadStart(AcceptUDPMsg));
@@ -61,8 +69,8 @@ namespace HGLibrary_IOLayer
 
         public List<IPEndPoint> getClientList()
         {
-            // Returns the live list, which the receive thread changes while the caller may iterate
-            // it.
+            // Returns the live list, which the receive thread changes under its lock; lock it
+            // while iterating.
             return clientArray;
         }
 
@@ -112,7 +120,8 @@ namespace HGLibrary_IOLayer
             // The thread is aborted before the socket is closed. Closing first would make the
             // blocked ReceiveFrom throw into the catch and keep looping.
             thread_udpRx.Abort();
-            clientArray.Clear();
+            lock (clientArray)
+                clientArray.Clear();
             udpServer.Close();
         }
 
@@ -138,15 +147,19 @@ namespace HGLibrary_IOLayer
                     // on for the others.
                     if (msgLength == 0)
                     {
-                        clientArray.Remove(sender);
+                        lock (clientArray)
+                            clientArray.Remove(sender);
                         Console.WriteLine("客户端:" + sender.Address.ToString() + " 断开连接");
                         continue;
                     }
                     // Each sender IP and port pair is kept once, in order of first contact;
                     // broadcasts go to this list.
-                    if (clientArray.Contains(sender) == false)
+                    lock (clientArray)
                     {
-                        clientArray.Add(sender);
+                        if (clientArray.Contains(sender) == false)
+                        {
+                            clientArray.Add(sender);
+                        }
                     }
                     // Decoded with the machine's default code page, so peers must send in the same
                     // encoding.
@@ -224,23 +237,26 @@ namespace HGLibrary_IOLayer
         /// <param name="msg"></param>
         public void BoadcastMessage(string msg)
         {
-            // Index-based loop over the shared list. A failed send to one client does not stop the
-            // rest.
-            for (int i = 0; i < clientArray.Count; i++)
+            // Index-based loop over the shared list, under its lock. A failed send to one client does
+            // not stop the rest.
+            lock (clientArray)
             {
-                try
+                for (int i = 0; i < clientArray.Count; i++)
                 {
-                    IPEndPoint client = clientArray[i];
-                    if (client == null)
+                    try
                     {
-                        Console.WriteLine("消息发送失败，与TCP客户端未连接!");
-                        continue;
+                        IPEndPoint client = clientArray[i];
+                        if (client == null)
+                        {
+                            Console.WriteLine("消息发送失败，与TCP客户端未连接!");
+                            continue;
+                        }
+                        sendMessage(client, msg);
                     }
-                    sendMessage(client, msg);
-                }
-                catch
-                {
-                    Console.WriteLine("消息发送失败，与TCP客户端连接异常!");
+                    catch
+                    {
+                        Console.WriteLine("消息发送失败，与TCP客户端连接异常!");
+                    }
                 }
             }
         }
