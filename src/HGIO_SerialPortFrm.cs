@@ -343,8 +343,7 @@ namespace HGLibrary_IOLayer
             {
                 lock (serialRecbuf)
                 {
-                    int bytesToReadSize = 0;
-                    bytesToReadSize = (serialRecbuf.Count >= MaxSize) ? MaxSize : serialRecbuf.Count;
+                    int bytesToReadSize = (serialRecbuf.Count >= MaxSize) ? MaxSize : serialRecbuf.Count;
 
                     buf = serialRecbuf.GetRange(0, bytesToReadSize).ToArray();
                     serialRecbuf.RemoveRange(0, bytesToReadSize);

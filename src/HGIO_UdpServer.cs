@@ -135,7 +135,7 @@ namespace HGLibrary_IOLayer
                 // A fresh wildcard endpoint for each datagram; ReceiveFrom overwrites Remote with
                 // the real sender.
                 IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-                EndPoint Remote = (EndPoint)sender;
+                EndPoint Remote = sender;
                 try
                 {
                     // Datagrams longer than 1024 bytes do not fit this buffer. ReceiveFrom then
