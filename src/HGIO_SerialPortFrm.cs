@@ -159,12 +159,12 @@ namespace HGLibrary_IOLayer
             doc.AppendChild(doc.CreateXmlDeclaration("1.0", "UTF-8", null)); 
             XmlElement root = doc.CreateElement("SerialPortConfig");
             doc.AppendChild(root);
-            XmlElement child1 = doc.CreateElement("Port_Name");
-            child1.InnerText = "COM0";
-            root.AppendChild(child1);
-            XmlElement child3 = doc.CreateElement("Bandrate");
-            child3.InnerText = "460800";
-            root.AppendChild(child3);
+            XmlElement portNameElement = doc.CreateElement("Port_Name");
+            portNameElement.InnerText = "COM0";
+            root.AppendChild(portNameElement);
+            XmlElement bandrateElement = doc.CreateElement("Bandrate");
+            bandrateElement.InnerText = "460800";
+            root.AppendChild(bandrateElement);
             doc.Save(configPath);
         }
 
